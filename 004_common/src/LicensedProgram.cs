@@ -1,6 +1,4 @@
-using CustomCommand;
 using Ekc;
-using Ekc.uim.autoactivationService.proxy;
 using System;
 using System.Collections.Generic;
 

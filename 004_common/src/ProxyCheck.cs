@@ -1,4 +1,3 @@
-using CustomCommand;
 using Ekc;
 using System;
 using System.IO;
