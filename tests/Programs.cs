@@ -58,6 +58,23 @@ namespace Tests
                 Thread.Sleep(100);
             }
         }
+
+        /// <summary>
+        /// True when an X window of that name is mapped on the display.
+        /// </summary>
+        public static bool WindowShown(string name)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("xwininfo", "-name \"" + name + "\"");
+            info.UseShellExecute = false;
+            info.RedirectStandardOutput = true;
+            info.RedirectStandardError = true;
+            using (Process process = Process.Start(info))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output.Contains("IsViewable");
+            }
+        }
     }
 
     /// <summary>

@@ -4,6 +4,8 @@ using System.Windows.Forms;
 using System.Diagnostics;
 using VirtuControlPanel;
 using VirtuControlPanel.Custom_enums;
+using VirtuControlPanel.common;
+using common;
 
 namespace VirtuContextMenu
 {
