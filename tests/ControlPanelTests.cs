@@ -76,6 +76,18 @@ namespace Tests
                 Assert.Equal(unchecked_, ((Bitmap)box.Image).GetPixel(0, 0));
             }
         }
+
+        [Fact]
+        public void DisposingTheCheckBoxReleasesBothImages()
+        {
+            CheckBox_LucidStyle box = new CheckBox_LucidStyle();
+            Image unchecked_ = box.Image;
+            box.Checked = true;
+            Image checked_ = box.Image;
+            box.Dispose();
+            Assert.Throws<ArgumentException>(() => unchecked_.Width);
+            Assert.Throws<ArgumentException>(() => checked_.Width);
+        }
     }
 
     public class ContextMenuTests

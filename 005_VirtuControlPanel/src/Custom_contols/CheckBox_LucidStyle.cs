@@ -14,6 +14,11 @@ namespace VirtuControlPanel.Custom_contols
                 components.Dispose();
             }
             base.Dispose(disposing);
+            if (disposing)
+            {
+                checkedImage.Dispose();
+                uncheckedImage.Dispose();
+            }
         }
 
         #region Component Designer generated code
