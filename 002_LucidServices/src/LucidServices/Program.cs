@@ -37,7 +37,7 @@ namespace LucidServices
         }
 
         public static  void BGWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
-            VersionUpdateChecker.EShouldUpdate shouldUpdate = (e.Result as VersionUpdateChecker.EShouldUpdate?).Value;
+            VersionUpdateChecker.EShouldUpdate shouldUpdate = (VersionUpdateChecker.EShouldUpdate)e.Result;
             Logger.Instance.write("RunWorkerCompleted. result: " + shouldUpdate);
 
             // Read the flag before clearing it: it tells whether this check was asked for through
@@ -51,25 +51,24 @@ namespace LucidServices
                 // An available update is always announced and rechecked daily. No-update rechecks
                 // in 7 days, and errors retry hourly.
                 case VersionUpdateChecker.EShouldUpdate.e_su_update:
-                    ShowToolTipToUser("There is a new version available. Please download it from: http://www.vendor.example/", 
+                    ShowToolTipToUser(VersionUpdateChecker.c_updateNeeded, 
                                                    new EventHandler(updateNeededBalloonTipClicked));
                     scheduleNextCheck( VersionUpdateChecker.c_nextCheckOnUpdate  );
                     break;
                 case VersionUpdateChecker.EShouldUpdate.e_su_noUpdate:
                     if (isFromGUI) { 
-                        ShowToolTipToUser("The version installed is the most recent.", new EventHandler(notifyIcon_BalloonTipClosed)); }
+                        ShowToolTipToUser(VersionUpdateChecker.c_noUpdateNeeded, new EventHandler(notifyIcon_BalloonTipClosed)); }
                     scheduleNextCheck( VersionUpdateChecker.c_nextCheckOnNoUpdate  );
                     break;
                 case VersionUpdateChecker.EShouldUpdate.e_su_error:
                 default:
                     if (isFromGUI) { 
-                        ShowToolTipToUser("Error happened when trying to check for updates. Please check the Internet connection.", new EventHandler(notifyIcon_BalloonTipClosed)); }
+                        ShowToolTipToUser(VersionUpdateChecker.c_updateError, new EventHandler(notifyIcon_BalloonTipClosed)); }
                     scheduleNextCheck( VersionUpdateChecker.c_nextCheckOnError  );
                     break;
             }
 
-            string dbg = string.Format("should update? {0}; isFromGUI? {1}", shouldUpdate, isFromGUI);
-            Logger.Instance.write(dbg);
+            Logger.Instance.write(string.Format("should update? {0}; isFromGUI? {1}", shouldUpdate, isFromGUI));
         }
 
         /// <summary>

@@ -57,9 +57,8 @@ namespace common {
         /// times give 1 s. For example, stored 10:00:30 read at 10:00:00 returns 30.
         /// </summary>
         public static Double getNextTimeToCheckForUpdateInSecs() {
-            RegistryKey myKey = null;
             // CreateSubKey opens the key or creates it, so reads never find it absent.
-            myKey = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\SynoZo\LucidDriver");
+            RegistryKey myKey = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\SynoZo\LucidDriver");
             String readStr = (string)myKey.GetValue(c_timeToCheckUpdate_RegKey);
             if (readStr == null) {
                 readStr = DateTime.Now.ToString(c_dateTimeFormat, CultureInfo.InvariantCulture);
