@@ -46,13 +46,10 @@ namespace VirtuControlPanel
             else
             {
                 //activate app..
-                Process[] p = Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName);
-                if (p.Length > 0)
+                Process[] processes = Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName);
+                if (processes.Length > 0)
                 {
-                    Process process = p[0];
-                    Process current = Process.GetCurrentProcess();
-
-                    IntPtr hWnd = VirtuControlPanel.common.NativeMethods.FindWindow(null, "Virtu Control Panel");
+                    IntPtr hWnd = NativeMethods.FindWindow(null, "Virtu Control Panel");
 
                     // Restore window if minimised. SW_RESTORE 
                     NativeMethods.ShowWindow(hWnd, 9);
@@ -65,10 +62,9 @@ namespace VirtuControlPanel
         private static bool hasMinimizedToTray()
         {
             //get minimize to tray from config / tree
-            VirtuControlPanel.common.ConfigData.loadTreeFromFiles();
+            ConfigData.loadTreeFromFiles();
             string minimizeToTray = ConfigData.getMainAttrib("minimize_gui_to_tray");
-            bool minimized = minimizeToTray == "1";
-            return minimized;
+            return minimizeToTray == "1";
         }
 
 
