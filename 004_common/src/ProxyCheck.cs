@@ -102,8 +102,7 @@ namespace common
         {
             // The interval is in seconds. For example, 604800 stores a due time one week from now
             // under this class's own storage name.
-            DateTime dueCheck = DateTime.Now;
-            dueCheck = dueCheck.AddSeconds(timeInterval);
+            DateTime dueCheck = DateTime.Now.AddSeconds(timeInterval);
             utils.writeTimeToXML(c_xmlStrName, dueCheck);
         }
 
@@ -175,10 +174,9 @@ namespace common
                 versionSent[1] = Convert.ToInt32(parts[1]);
                 versionSent[2] = Convert.ToInt32(parts[2]);
 
-                // convert string pars to integer values
-                version[0] = Convert.ToInt32("1");
-                version[1] = Convert.ToInt32("2");
-                version[2] = Convert.ToInt32("111");
+                version[0] = 1;
+                version[1] = 2;
+                version[2] = 111;
             }
             catch
             {
