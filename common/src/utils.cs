@@ -10,7 +10,7 @@ namespace common
         private const string c_timesFileName = "times.xml";
         private const string c_timesRoot = "times";
 
-        public static string parseBool(bool val)
+        public static string boolToString(bool val)
         {
             return val ? "1" : "0";
         }

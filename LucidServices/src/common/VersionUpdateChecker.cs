@@ -89,9 +89,9 @@ namespace common {
 
         public static void setCheckUpdateNowKey(bool val) {
             RegistryKey myKey = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\SynoZo\LucidDriver");
-            myKey.SetValue(c_checkUpdateNow_RegKey, utils.parseBool(val));
+            myKey.SetValue(c_checkUpdateNow_RegKey, utils.boolToString(val));
             myKey.Close();
-            Logger.Instance.write("setCheckUpdateNowKey="+utils.parseBool(val));
+            Logger.Instance.write("setCheckUpdateNowKey="+utils.boolToString(val));
         }
 
         /// <summary>
@@ -103,7 +103,7 @@ namespace common {
             bool returnVal = false;
             string readStr = (string)myKey.GetValue(c_checkUpdateNow_RegKey);
             if (readStr == null) {
-                myKey.SetValue(c_checkUpdateNow_RegKey, utils.parseBool(returnVal));
+                myKey.SetValue(c_checkUpdateNow_RegKey, utils.boolToString(returnVal));
             }
             else {
                 returnVal = (readStr == "1" );
